@@ -1,0 +1,275 @@
+using System;
+using System.Data;
+using System.Collections.Specialized;
+using MySql.Data.MySqlClient;
+namespace RenveRix.DB
+{
+    public class MySqlDBOperator : IDBOperator
+    {
+        private const string PERMISSIONERRORTEXT = "用户权限缺少！";
+        private const string COMMITERRORTEXT = "请先运行一个数据库事务，才可以进行事务提交操作！";
+        private const string ROLLBACKERRORTEXT = "请先运行一个数据库事务，才可以进行事务回滚操作！";
+        private string m_DBConnString;
+        private MySqlConnection m_MySqlConnection;
+        private MySqlCommand m_MySqlCommand;
+        private MySqlTransaction M_MySqlTransaction;
+        #region "需要用户指定的信息"
+        private string m_ServerName;
+        private string m_DBName;
+        private string m_UserID;
+        private string m_Password;
+        private int m_Timeout;
+        private string m_CharSet;
+        #endregion
+        public MySqlDBOperator()
+        {
+            this.m_Timeout = 30;
+            this.m_CharSet = "utf8";
+        }
+        #region "属性"
+        public string ServerName
+        {
+            get
+            {
+                return this.m_ServerName;
+            }
+            set
+            {
+                this.m_ServerName = value;
+            }
+        }
+        public string DBName
+        {
+            get
+            {
+                return this.m_DBName;
+            }
+            set
+            {
+                this.m_DBName = value;
+            }
+        }
+        public string UserID
+        {
+            get
+            {
+                return this.m_UserID;
+            }
+            set
+            {
+                this.m_UserID = value;
+            }
+        }
+        public string Password
+        {
+            get
+            {
+                return this.m_Password;
+            }
+            set
+            {
+                this.m_Password = value;
+            }
+        }
+        public int Timeout
+        {
+            get
+            {
+                return this.m_Timeout;
+            }
+            set
+            {
+                this.m_Timeout = value;
+            }
+        }
+        public string CharSet
+        {
+            get
+            {
+                return this.m_CharSet;
+            }
+            set
+            {
+                this.m_CharSet = value;
+            }
+        }
+        #endregion
+        public void BeginTranscation()
+        {
+            this.InitData();
+            if (this.m_MySqlConnection.State == ConnectionState.Closed)
+            {
+                this.m_MySqlConnection.Open();
+            }
+            this.M_MySqlTransaction = this.m_MySqlConnection.BeginTransaction();
+            this.m_MySqlCommand.Transaction = this.M_MySqlTransaction;
+        }
+        public void Commit()
+        {
+            this.InitData();
+            if (this.M_MySqlTransaction == null)
+            {
+                throw new Exception(COMMITERRORTEXT);
+            }
+            this.M_MySqlTransaction.Commit();
+            this.m_MySqlConnection.Close();
+            this.M_MySqlTransaction = null;
+            this.m_MySqlCommand.Transaction = null;
+        }
+        public void Rollback()
+        {
+            this.InitData();
+            if (this.M_MySqlTransaction == null)
+            {
+                throw new Exception(ROLLBACKERRORTEXT);
+            }
+            this.M_MySqlTransaction.Rollback();
+            this.m_MySqlConnection.Close();
+            this.M_MySqlTransaction = null;
+            this.m_MySqlCommand.Transaction = null;
+        }
+        /// <summary>
+        /// 执行存储过程
+        /// </summary>
+        /// <param name="strProcName"></param>
+        /// <param name="paramNameValue"></param>
+        /// <returns></returns>
+        public ProcedureReturnValue ExecProcedure(string strProcName, NameValueCollection paramNameValue)
+        {
+            return null;
+        }
+        /// <summary>
+        /// 执行T-SQL语句
+        /// </summary>
+        /// <param name="cmdText"></param>
+        /// <returns>受影响的行数</returns>
+        public int Exec(string cmdText)
+        {
+            try
+            {
+                this.InitData();
+                if (this.m_MySqlConnection.State == ConnectionState.Closed)
+                {
+                    this.m_MySqlConnection.Open();
+                }
+                this.m_MySqlCommand.CommandType = CommandType.Text;
+                this.m_MySqlCommand.CommandText = cmdText;
+                return this.m_MySqlCommand.ExecuteNonQuery();
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                {
+                    this.m_MySqlConnection.Close();
+                }
+            }
+        }
+        /// <summary>
+        /// 执行T-SQL语句，返回数据集
+        /// </summary>
+        /// <param name="cmdText"></param>
+        /// <returns></returns>
+        public DataSet Query(string cmdText)
+        {
+            MySqlDataAdapter m_MySqlDataAdapter = new MySqlDataAdapter();
+            DataSet ds = new DataSet();
+            try
+            {
+                this.InitData();
+                if (this.m_MySqlConnection.State == ConnectionState.Closed)
+                {
+                    this.m_MySqlConnection.Open();
+                }
+                this.m_MySqlCommand.CommandType = CommandType.Text;
+                this.m_MySqlCommand.CommandText = cmdText;
+                m_MySqlDataAdapter.SelectCommand = this.m_MySqlCommand;
+                m_MySqlDataAdapter.Fill(ds);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                {
+                    this.m_MySqlConnection.Close();
+                }
+            }
+            return ds;
+        }
+        /// <summary>
+        /// 批量导入数据
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <param name="tableName"></param>
+        public void BatchExec(DataTable dt, string tableName)
+        {
+        }
+        /// <summary>
+        /// 批量更新数据
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <param name="cmdText"></param>
+        public void BatchUpdateExec(DataTable dt, string cmdText)
+        {
+        }
+        /// <summary>
+        /// 执行存储过程
+        /// </summary>
+        /// <param name="strProcName"></param>
+        /// <param name="paramNameValue"></param>
+        /// <returns></returns>
+        public DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue)
+        {
+            return null;
+        }
+        private void InitData()
+        {
+            if (this.m_DBConnString == null)
+            {
+                this.CreateConnetionString();
+                this.CreateConnection();
+                this.CreateCommand();
+            }
+        }
+        private void CreateConnetionString()
+        {
+            if (this.m_ServerName != "" && this.m_DBName != "" && this.m_UserID != "" &&
+                this.m_Password != "")
+            {
+                this.m_DBConnString = "Persist Security Info=False;database=[0];server=[1];user id=[2]; pwd=[3];Connect Timeout=[4];CharSet=[5]";
+                this.m_DBConnString = this.m_DBConnString.Replace("[0]", this.m_DBName);
+                this.m_DBConnString = this.m_DBConnString.Replace("[1]", this.m_ServerName);
+                this.m_DBConnString = this.m_DBConnString.Replace("[2]", this.m_UserID);
+                this.m_DBConnString = this.m_DBConnString.Replace("[3]", this.m_Password);
+                this.m_DBConnString = this.m_DBConnString.Replace("[4]", this.m_Timeout.ToString());
+                this.m_DBConnString = this.m_DBConnString.Replace("[5]", this.m_CharSet);
+            }
+            else
+            {
+                throw new Exception(PERMISSIONERRORTEXT);
+            }
+        }
+        private void CreateConnection()
+        {
+            if (this.m_MySqlConnection == null)
+            {
+                this.m_MySqlConnection = new MySqlConnection();
+            }
+            this.m_MySqlConnection.ConnectionString = this.m_DBConnString;
+        }
+        private void CreateCommand()
+        {
+            if (this.m_MySqlCommand == null)
+            {
+                this.m_MySqlCommand = new MySqlCommand();
+            }
+            this.m_MySqlCommand.Connection = this.m_MySqlConnection;
+        }
+    }
+}
