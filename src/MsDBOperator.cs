@@ -296,7 +296,7 @@ namespace RenveRix.DB
 					}
 				}
 				//添加常规参数。
-				returnValue=new System.Data.SqlClient.SqlParameter("@on_Ret ",System.Data.SqlDbType.BigInt);
+				returnValue=new System.Data.SqlClient.SqlParameter("@on_Ret",System.Data.SqlDbType.BigInt);
 				returnValue.DbType=System.Data.DbType.Int16;
 				returnValue.Direction=System.Data.ParameterDirection.Output;
 				sqlCommand.Parameters.Add(returnValue);

@@ -183,9 +183,12 @@ namespace RenveRix.DB
         }
         private void InitData()
         {
-            this.CreateConnetionString();
-            this.CreateConnection();
-            this.CreateCommand();
+            if (this.m_DBConnString == null)
+            {
+                this.CreateConnetionString();
+                this.CreateConnection();
+                this.CreateCommand();
+            }
         }
         private void CreateConnetionString()
         {
