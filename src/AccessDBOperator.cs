@@ -181,7 +181,7 @@ namespace RenveRix.DB
 					else
 					{
 						da.UpdateCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@"+dt.Columns[i].ColumnName, System.Data.OleDb.OleDbType.Decimal,50, dt.Columns[i].ColumnName));}					
-					cmdText=cmdText.Replace("["+dt.Columns[i].ColumnName.ToLower()+"]","@"+dt.Columns[i].ColumnName);
+					cmdText=cmdText.Replace("["+dt.Columns[i].ColumnName+"]","@"+dt.Columns[i].ColumnName,StringComparison.OrdinalIgnoreCase);
 				}
 			}
 
