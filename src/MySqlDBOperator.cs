@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using MySql.Data.MySqlClient;
 namespace RenveRix.DB
@@ -136,7 +137,12 @@ namespace RenveRix.DB
         /// <returns></returns>
         public ProcedureReturnValue ExecProcedure(string strProcName, NameValueCollection paramNameValue)
         {
-            return null;
+            MySqlParameter returnValue = new MySqlParameter("@on_Ret", MySqlDbType.Int64);
+            returnValue.Direction = ParameterDirection.Output;
+            MySqlParameter messageValue = new MySqlParameter("@ov_Message", MySqlDbType.VarChar, 200);
+            messageValue.Direction = ParameterDirection.Output;
+            DataSet ds = this.QueryProcedure(strProcName, paramNameValue, returnValue, messageValue);
+            return new ProcedureReturnValue(returnValue.Value.ToString(), messageValue.Value.ToString(), ds);
         }
         /// <summary>
         /// 执行T-SQL语句
@@ -209,6 +215,28 @@ namespace RenveRix.DB
         /// <param name="tableName"></param>
         public void BatchExec(DataTable dt, string tableName)
         {
+            DataTable temp_dt = this.Query("select * from " + tableName + " where 0 = 1").Tables[0];
+            List<DataColumn> columns = new List<DataColumn>();
+            string insertFeild = "", insertValue = "";
+            for (int i = (dt.Columns.Count - 1); i >= 0; i--)
+            {
+                if (!temp_dt.Columns.Contains(dt.Columns[i].ColumnName))
+                {
+                    dt.Columns.RemoveAt(i);
+                }
+            }
+            for (int i = 0; i < dt.Columns.Count; i++)
+            {
+                if (insertFeild != "")
+                {
+                    insertFeild += ",";
+                    insertValue += ",";
+                }
+                insertFeild += dt.Columns[i].ColumnName;
+                insertValue += "@" + dt.Columns[i].ColumnName;
+                columns.Add(dt.Columns[i]);
+            }
+            this.UpdateTable(dt, "insert into " + tableName + "(" + insertFeild + ") values(" + insertValue + ")", columns, true);
         }
         /// <summary>
         /// 批量更新数据
@@ -217,6 +245,17 @@ namespace RenveRix.DB
         /// <param name="cmdText"></param>
         public void BatchUpdateExec(DataTable dt, string cmdText)
         {
+            List<DataColumn> columns = new List<DataColumn>();
+            for (int i = 0; i < dt.Columns.Count; i++)
+            {
+                string mark = "[" + dt.Columns[i].ColumnName + "]";
+                if (cmdText.IndexOf(mark, StringComparison.OrdinalIgnoreCase) != -1)
+                {
+                    cmdText = cmdText.Replace(mark, "@" + dt.Columns[i].ColumnName, StringComparison.OrdinalIgnoreCase);
+                    columns.Add(dt.Columns[i]);
+                }
+            }
+            this.UpdateTable(dt, cmdText, columns, false);
         }
         /// <summary>
         /// 执行存储过程
@@ -226,7 +265,106 @@ namespace RenveRix.DB
         /// <returns></returns>
         public DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue)
         {
-            return null;
+            return this.QueryProcedure(strProcName, paramNameValue, new MySqlParameter[0]);
+        }
+        /// <summary>
+        /// 执行存储过程，输入参数之后再加上输出参数，返回数据集
+        /// </summary>
+        /// <param name="strProcName"></param>
+        /// <param name="paramNameValue"></param>
+        /// <param name="outputParameters">执行后带回其值的输出参数</param>
+        /// <returns></returns>
+        private DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue, params MySqlParameter[] outputParameters)
+        {
+            MySqlDataAdapter m_MySqlDataAdapter = new MySqlDataAdapter();
+            DataSet ds = new DataSet();
+            try
+            {
+                this.InitData();
+                if (this.m_MySqlConnection.State == ConnectionState.Closed)
+                {
+                    this.m_MySqlConnection.Open();
+                }
+                this.m_MySqlCommand.CommandType = CommandType.StoredProcedure;
+                this.m_MySqlCommand.CommandText = strProcName;
+                if (paramNameValue != null)
+                {
+                    for (int i = 0; i < paramNameValue.Count; i++)
+                    {
+                        this.m_MySqlCommand.Parameters.AddWithValue(paramNameValue.GetKey(i), paramNameValue.GetValues(i)[0]);
+                    }
+                }
+                this.m_MySqlCommand.Parameters.AddRange(outputParameters);
+                m_MySqlDataAdapter.SelectCommand = this.m_MySqlCommand;
+                m_MySqlDataAdapter.Fill(ds);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                this.m_MySqlCommand.Parameters.Clear();
+                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                {
+                    this.m_MySqlConnection.Close();
+                }
+            }
+            return ds;
+        }
+        /// <summary>
+        /// 以带参数的命令逐行插入或更新DataTable的数据，参数取自各列的值
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <param name="cmdText">以@列名为参数的插入或更新语句</param>
+        /// <param name="columns">作为参数的列</param>
+        /// <param name="insert">真为插入新增的行，否则为更新修改过的行</param>
+        private void UpdateTable(DataTable dt, string cmdText, List<DataColumn> columns, bool insert)
+        {
+            MySqlDataAdapter m_MySqlDataAdapter = new MySqlDataAdapter();
+            try
+            {
+                this.InitData();
+                if (this.m_MySqlConnection.State == ConnectionState.Closed)
+                {
+                    this.m_MySqlConnection.Open();
+                }
+                this.m_MySqlCommand.CommandType = CommandType.Text;
+                this.m_MySqlCommand.CommandText = cmdText;
+                foreach (DataColumn column in columns)
+                {
+                    if (column.DataType == typeof(string))
+                    {
+                        this.m_MySqlCommand.Parameters.Add(new MySqlParameter("@" + column.ColumnName, MySqlDbType.VarChar, 25000, column.ColumnName));
+                    }
+                    else
+                    {
+                        this.m_MySqlCommand.Parameters.Add(new MySqlParameter("@" + column.ColumnName, MySqlDbType.Decimal, 50, column.ColumnName));
+                    }
+                }
+                if (insert)
+                {
+                    m_MySqlDataAdapter.InsertCommand = this.m_MySqlCommand;
+                }
+                else
+                {
+                    m_MySqlDataAdapter.UpdateCommand = this.m_MySqlCommand;
+                }
+                m_MySqlDataAdapter.ContinueUpdateOnError = true;
+                m_MySqlDataAdapter.Update(dt);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                this.m_MySqlCommand.Parameters.Clear();
+                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                {
+                    this.m_MySqlConnection.Close();
+                }
+            }
         }
         private void InitData()
         {

@@ -34,6 +34,18 @@ namespace RenveRix.DB.Tests
         }
 
         [Fact]
+        public void BatchInsertDropsUnknownColumnsAndBatchUpdateWritesMarkedColumns()
+        {
+            Db.BatchInsertThenUpdate(db, "mysql_ops");
+        }
+
+        [Fact]
+        public void ProceduresReturnTheirResultSetAndOutputs()
+        {
+            Db.ProceduresReturnTheirResultSetAndOutputs(db, "mysql_proc", "@pname");
+        }
+
+        [Fact]
         public void CommitWithoutTransactionGivesItsErrorText()
         {
             Exception e = Assert.Throws<Exception>(() => db.Commit());
