@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Data;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 
 namespace RenveRix.DB
@@ -151,6 +152,34 @@ namespace RenveRix.DB
 		/// <param name="tableName">批量导入时的表名。</param>
 		public void BatchExec(DataTable	dt,string tableName)
 		{
+			string cmdText="select * from "+tableName+" where 0 = 1";
+			
+			DataTable temp_dt=Query(cmdText).Tables[0];
+
+			List<DataColumn> columns=new List<DataColumn>();
+			string insertFeild="",insertValue="";
+
+			for(int i=(dt.Columns.Count-1);i>=0;i--)
+			{
+				if(!temp_dt.Columns.Contains(dt.Columns[i].ColumnName))
+				{
+					dt.Columns.RemoveAt(i);
+				}
+			}
+
+			for (int i=0;i<dt.Columns.Count;i++)
+			{
+				if(insertFeild!="")
+				{
+					insertFeild+=",";
+					insertValue+=",";
+				}
+				insertFeild+=dt.Columns[i].ColumnName;
+				insertValue+="@"+dt.Columns[i].ColumnName;
+				columns.Add(dt.Columns[i]);
+			}
+
+			UpdateTable(dt,"insert into "+tableName+"("+insertFeild+") values("+insertValue+")",columns,true);
 		}
 
 		/// <summary>
@@ -160,6 +189,77 @@ namespace RenveRix.DB
 		/// <param name="cmdText">批量导入时的表名</param>
 		public void BatchUpdateExec(DataTable	dt,string cmdText)
 		{
+			List<DataColumn> columns=new List<DataColumn>();
+
+			for (int i=0;i<dt.Columns.Count;i++)
+			{
+				string mark="["+dt.Columns[i].ColumnName+"]";
+				if(cmdText.IndexOf(mark,StringComparison.OrdinalIgnoreCase)!=-1)
+				{
+					cmdText=cmdText.Replace(mark,"@"+dt.Columns[i].ColumnName,StringComparison.OrdinalIgnoreCase);
+					columns.Add(dt.Columns[i]);
+				}
+			}
+
+			UpdateTable(dt,cmdText,columns,false);
+		}
+
+		/// <summary>
+		/// 以带参数的命令逐行插入或更新DataTable的数据，参数取自各列的值。
+		/// </summary>
+		/// <param name="dt">包含数据的DataTable。</param>
+		/// <param name="cmdText">以@列名为参数的插入或更新语句。</param>
+		/// <param name="columns">作为参数的列。</param>
+		/// <param name="insert">真为插入新增的行，否则为更新修改过的行。</param>
+		private void UpdateTable(DataTable dt,string cmdText,List<DataColumn> columns,bool insert)
+		{
+			SqlDataAdapter da=new SqlDataAdapter();
+
+			try
+			{
+				InitData();
+				if(sqlConnection.State==ConnectionState.Closed)
+				{
+					sqlConnection.Open();
+				}
+				sqlCommand.Parameters.Clear();
+				sqlCommand.CommandType=CommandType.Text;
+				sqlCommand.CommandText=cmdText;
+
+				foreach(DataColumn column in columns)
+				{
+					if(column.DataType==typeof(string))
+					{
+						sqlCommand.Parameters.Add(new SqlParameter("@"+column.ColumnName,SqlDbType.VarChar,25000,column.ColumnName));
+					}
+					else
+					{
+						sqlCommand.Parameters.Add(new SqlParameter("@"+column.ColumnName,SqlDbType.Decimal,50,column.ColumnName));
+					}
+				}
+
+				if(insert)
+				{
+					da.InsertCommand=sqlCommand;
+				}
+				else
+				{
+					da.UpdateCommand=sqlCommand;
+				}
+				da.ContinueUpdateOnError=true;
+				da.Update(dt);
+			}
+			catch(Exception e)
+			{
+				throw new SystemException(e.Message+"\n"+cmdText);
+			}
+			finally
+			{
+				if(sqlConnection.State==ConnectionState.Open)
+				{
+					sqlConnection.Close();
+				}
+			}
 		}
 
 		#endregion

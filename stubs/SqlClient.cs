@@ -5,8 +5,6 @@ using MySql.Data.MySqlClient;
 
 namespace System.Data.SqlClient
 {
-    public enum SqlDbType { BigInt }
-
     public class SqlConnection
     {
         internal readonly MySqlConnection Inner = new MySqlConnection();
@@ -67,6 +65,10 @@ namespace System.Data.SqlClient
         public SqlParameter() { Inner = new MySqlParameter(); }
         public SqlParameter(string parameterName, object value) { Inner = new MySqlParameter(parameterName, value); }
         public SqlParameter(string parameterName, SqlDbType dbType) { Inner = new MySqlParameter(parameterName, ToMySql(dbType)); }
+        public SqlParameter(string parameterName, SqlDbType dbType, int size, string sourceColumn)
+        {
+            Inner = new MySqlParameter(parameterName, ToMySql(dbType), size, sourceColumn);
+        }
 
         public string ParameterName { set => Inner.ParameterName = value; }
         public DbType DbType { set => Inner.DbType = value; }
@@ -77,6 +79,8 @@ namespace System.Data.SqlClient
         private static MySqlDbType ToMySql(SqlDbType dbType) => dbType switch
         {
             SqlDbType.BigInt => MySqlDbType.Int64,
+            SqlDbType.VarChar => MySqlDbType.VarChar,
+            SqlDbType.Decimal => MySqlDbType.Decimal,
             _ => throw new ArgumentOutOfRangeException(nameof(dbType))
         };
     }
@@ -86,6 +90,10 @@ namespace System.Data.SqlClient
     {
         private readonly MySqlDataAdapter inner = new MySqlDataAdapter();
         public SqlCommand SelectCommand { set => inner.SelectCommand = value.Inner; }
+        public SqlCommand InsertCommand { set => inner.InsertCommand = value.Inner; }
+        public SqlCommand UpdateCommand { set => inner.UpdateCommand = value.Inner; }
+        public bool ContinueUpdateOnError { set => inner.ContinueUpdateOnError = value; }
         public int Fill(DataSet dataSet) => inner.Fill(dataSet);
+        public int Update(DataTable dataTable) => inner.Update(dataTable);
     }
 }

@@ -20,6 +20,12 @@ namespace RenveRix.DB.Tests
         }
 
         [Fact]
+        public void BatchInsertDropsUnknownColumnsAndBatchUpdateWritesMarkedColumns()
+        {
+            Db.BatchInsertThenUpdate(db, "ms_ops");
+        }
+
+        [Fact]
         public void ProceduresReturnTheirResultSetAndOutputs()
         {
             Db.ProceduresReturnTheirResultSetAndOutputs(db, "ms_proc", "@pname");
