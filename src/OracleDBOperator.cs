@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Oracle.DataAccess.Client;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 namespace RenveRix.DB
 {
@@ -79,7 +80,11 @@ namespace RenveRix.DB
         /// <returns></returns>
         public ProcedureReturnValue ExecProcedure(string strProcName, NameValueCollection paramNameValue)
         {
-            return null;
+            OracleParameter returnValue = new OracleParameter("on_Ret", OracleDbType.Decimal, ParameterDirection.Output);
+            OracleParameter messageValue = new OracleParameter("ov_Message", OracleDbType.Varchar2, ParameterDirection.Output);
+            messageValue.Size = 200;
+            DataSet ds = this.QueryProcedure(strProcName, paramNameValue, returnValue, messageValue);
+            return new ProcedureReturnValue(returnValue.Value.ToString(), messageValue.Value.ToString(), ds);
         }
         /// <summary>
         /// 执行T-SQL语句
@@ -162,6 +167,28 @@ namespace RenveRix.DB
         /// <param name="tableName"></param>
         public void BatchExec(DataTable dt, string tableName)
         {
+            DataTable temp_dt = this.Query("select * from " + tableName + " where 0 = 1").Tables[0];
+            List<DataColumn> columns = new List<DataColumn>();
+            string insertFeild = "", insertValue = "";
+            for (int i = (dt.Columns.Count - 1); i >= 0; i--)
+            {
+                if (!temp_dt.Columns.Contains(dt.Columns[i].ColumnName))
+                {
+                    dt.Columns.RemoveAt(i);
+                }
+            }
+            for (int i = 0; i < dt.Columns.Count; i++)
+            {
+                if (insertFeild != "")
+                {
+                    insertFeild += ",";
+                    insertValue += ",";
+                }
+                insertFeild += dt.Columns[i].ColumnName;
+                insertValue += ":" + dt.Columns[i].ColumnName;
+                columns.Add(dt.Columns[i]);
+            }
+            this.UpdateTable(dt, "insert into " + tableName + "(" + insertFeild + ") values(" + insertValue + ")", columns, true);
         }
         /// <summary>
         /// 批量更新数据
@@ -170,6 +197,17 @@ namespace RenveRix.DB
         /// <param name="cmdText"></param>
         public void BatchUpdateExec(DataTable dt, string cmdText)
         {
+            List<DataColumn> columns = new List<DataColumn>();
+            for (int i = 0; i < dt.Columns.Count; i++)
+            {
+                string mark = "[" + dt.Columns[i].ColumnName + "]";
+                if (cmdText.IndexOf(mark, StringComparison.OrdinalIgnoreCase) != -1)
+                {
+                    cmdText = cmdText.Replace(mark, ":" + dt.Columns[i].ColumnName, StringComparison.OrdinalIgnoreCase);
+                    columns.Add(dt.Columns[i]);
+                }
+            }
+            this.UpdateTable(dt, cmdText, columns, false);
         }
         /// <summary>
         /// 执行存储过程
@@ -179,7 +217,110 @@ namespace RenveRix.DB
         /// <returns></returns>
         public DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue)
         {
-            return null;
+            return this.QueryProcedure(strProcName, paramNameValue, new OracleParameter[0]);
+        }
+        /// <summary>
+        /// 执行存储过程，输入参数之后再加上输出参数，返回数据集
+        /// </summary>
+        /// <param name="strProcName"></param>
+        /// <param name="paramNameValue"></param>
+        /// <param name="outputParameters">执行后带回其值的输出参数</param>
+        /// <returns></returns>
+        private DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue, params OracleParameter[] outputParameters)
+        {
+            OracleDataAdapter m_OracleDataAdapter = new OracleDataAdapter();
+            DataSet ds = new DataSet();
+            try
+            {
+                this.InitData();
+                //如果连接已关闭
+                if (this.m_OracleConnection.State == ConnectionState.Closed)
+                {
+                    this.m_OracleConnection.Open();
+                }
+                this.m_OracleCommand.CommandType = CommandType.StoredProcedure;
+                this.m_OracleCommand.CommandText = strProcName;
+                this.m_OracleCommand.BindByName = true;
+                if (paramNameValue != null)
+                {
+                    for (int i = 0; i < paramNameValue.Count; i++)
+                    {
+                        this.m_OracleCommand.Parameters.Add(new OracleParameter(paramNameValue.GetKey(i), paramNameValue.GetValues(i)[0]));
+                    }
+                }
+                foreach (OracleParameter outputParameter in outputParameters)
+                {
+                    this.m_OracleCommand.Parameters.Add(outputParameter);
+                }
+                m_OracleDataAdapter.SelectCommand = this.m_OracleCommand;
+                m_OracleDataAdapter.Fill(ds);
+            }
+            finally
+            {
+                this.m_OracleCommand.Parameters.Clear();
+                if (this.m_OracleTransaction == null)
+                {
+                    if (this.m_OracleConnection.State == ConnectionState.Open)
+                    {
+                        this.m_OracleConnection.Close();
+                    }
+                }
+            }
+            return ds;
+        }
+        /// <summary>
+        /// 以带参数的命令逐行插入或更新DataTable的数据，参数取自各列的值
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <param name="cmdText">以:列名为参数的插入或更新语句</param>
+        /// <param name="columns">作为参数的列</param>
+        /// <param name="insert">真为插入新增的行，否则为更新修改过的行</param>
+        private void UpdateTable(DataTable dt, string cmdText, List<DataColumn> columns, bool insert)
+        {
+            OracleDataAdapter m_OracleDataAdapter = new OracleDataAdapter();
+            try
+            {
+                this.InitData();
+                //如果连接已关闭
+                if (this.m_OracleConnection.State == ConnectionState.Closed)
+                {
+                    this.m_OracleConnection.Open();
+                }
+                this.m_OracleCommand.CommandType = CommandType.Text;
+                this.m_OracleCommand.CommandText = cmdText;
+                this.m_OracleCommand.BindByName = true;
+                foreach (DataColumn column in columns)
+                {
+                    if (column.DataType == typeof(string))
+                    {
+                        this.m_OracleCommand.Parameters.Add(new OracleParameter(column.ColumnName, OracleDbType.Varchar2, 25000, column.ColumnName));
+                    }
+                    else
+                    {
+                        this.m_OracleCommand.Parameters.Add(new OracleParameter(column.ColumnName, OracleDbType.Decimal, 50, column.ColumnName));
+                    }
+                }
+                if (insert)
+                {
+                    m_OracleDataAdapter.InsertCommand = this.m_OracleCommand;
+                }
+                else
+                {
+                    m_OracleDataAdapter.UpdateCommand = this.m_OracleCommand;
+                }
+                m_OracleDataAdapter.Update(dt);
+            }
+            finally
+            {
+                this.m_OracleCommand.Parameters.Clear();
+                if (this.m_OracleTransaction == null)
+                {
+                    if (this.m_OracleConnection.State == ConnectionState.Open)
+                    {
+                        this.m_OracleConnection.Close();
+                    }
+                }
+            }
         }
         private void InitData()
         {

@@ -1,13 +1,17 @@
 // Stand-in for Oracle.DataAccess.Client (ODP.NET), which can't be had on these machines. Each class
 // holds a MySql.Data object and hands every call on to MariaDB; only the members OracleDBOperator
 // calls. ODP.NET's ways that the operator relies on are kept: ConnectionString can't be set on an
-// open connection, and a command runs inside its connection's open transaction.
+// open connection, a command runs inside its connection's open transaction, and :name marks bind
+// by name only when the command's BindByName is true (they become MariaDB's @name).
 using System.Data;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 using MySql.Data.MySqlClient;
 
 namespace Oracle.DataAccess.Client
 {
+    public enum OracleDbType { Decimal, Varchar2 }
+
     public class OracleConnection
     {
         internal readonly MySqlConnection Inner = new MySqlConnection();
@@ -59,25 +63,74 @@ namespace Oracle.DataAccess.Client
     {
         internal readonly MySqlCommand Inner = new MySqlCommand();
         private OracleConnection connection;
+        private string commandText;
 
+        public OracleCommand() { Parameters = new OracleParameterCollection(Inner.Parameters); }
         public OracleConnection Connection { set { connection = value; Inner.Connection = value.Inner; } }
         public CommandType CommandType { set => Inner.CommandType = value; }
-        public string CommandText { set => Inner.CommandText = value; }
+        public string CommandText { set => commandText = value; }
+        public bool BindByName { get; set; }
+        public OracleParameterCollection Parameters { get; }
         public int ExecuteNonQuery() { return Bind().ExecuteNonQuery(); }
 
-        /// <summary>Enlists the command in its connection's open transaction, as ODP.NET does.</summary>
+        /// <summary>
+        /// Enlists the command in its connection's open transaction and turns each :name mark outside
+        /// quoted text into @name. Parameters bound by position, as ODP.NET does unless BindByName, are refused.
+        /// </summary>
         internal MySqlCommand Bind()
         {
+            if (Inner.Parameters.Count > 0 && !BindByName)
+            {
+                throw new System.NotSupportedException("The stand-in binds parameters by name only: set BindByName.");
+            }
+            Inner.CommandText = Regex.Replace(commandText, "'[^']*'|\"[^\"]*\"|:(\\w+)",
+                mark => mark.Groups[1].Success ? "@" + mark.Groups[1].Value : mark.Value);
             Inner.Transaction = connection.Transaction?.Inner;
             return Inner;
         }
     }
 
+    public class OracleParameterCollection
+    {
+        private readonly MySqlParameterCollection inner;
+        internal OracleParameterCollection(MySqlParameterCollection inner) { this.inner = inner; }
+        public void Clear() => inner.Clear();
+        public OracleParameter Add(OracleParameter value) { inner.Add(value.Inner); return value; }
+    }
+
+    public class OracleParameter
+    {
+        internal readonly MySqlParameter Inner;
+        public OracleParameter(string parameterName, object obj) { Inner = new MySqlParameter(parameterName, obj); }
+        public OracleParameter(string parameterName, OracleDbType type, ParameterDirection direction)
+        {
+            Inner = new MySqlParameter(parameterName, ToMySql(type)) { Direction = direction };
+        }
+        public OracleParameter(string parameterName, OracleDbType type, int size, string srcColumn)
+        {
+            Inner = new MySqlParameter(parameterName, ToMySql(type), size, srcColumn);
+        }
+
+        public int Size { set => Inner.Size = value; }
+        public object Value => Inner.Value;
+
+        private static MySqlDbType ToMySql(OracleDbType type) => type == OracleDbType.Varchar2 ? MySqlDbType.VarChar : MySqlDbType.Decimal;
+    }
+
     public class OracleDataAdapter
     {
         private readonly MySqlDataAdapter inner = new MySqlDataAdapter();
-        private OracleCommand selectCommand;
+        private OracleCommand selectCommand, insertCommand, updateCommand;
         public OracleCommand SelectCommand { set => selectCommand = value; }
+        public OracleCommand InsertCommand { set => insertCommand = value; }
+        public OracleCommand UpdateCommand { set => updateCommand = value; }
         public int Fill(DataSet dataSet) { inner.SelectCommand = selectCommand.Bind(); return inner.Fill(dataSet); }
+
+        public int Update(DataTable dataTable)
+        {
+            inner.InsertCommand = insertCommand?.Bind();
+            inner.UpdateCommand = updateCommand?.Bind();
+            return inner.Update(dataTable);
+        }
     }
 }

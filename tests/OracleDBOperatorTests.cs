@@ -19,6 +19,18 @@ namespace RenveRix.DB.Tests
         }
 
         [Fact]
+        public void BatchInsertDropsUnknownColumnsAndBatchUpdateWritesMarkedColumns()
+        {
+            Db.BatchInsertThenUpdate(db, "oracle_ops");
+        }
+
+        [Fact]
+        public void ProceduresReturnTheirResultSetAndOutputs()
+        {
+            Db.ProceduresReturnTheirResultSetAndOutputs(db, "oracle_proc", "pname");
+        }
+
+        [Fact]
         public void RollbackLeavesNothingAndCommitKeepsTheRow()
         {
             db.BeginTranscation();
