@@ -78,7 +78,7 @@ namespace RenveRix.DB.Entity
 			StringBuilder cmdText=new StringBuilder();
 			ArrayList columnList=GetColumnNameAndValue(entityObject);
 
-			if (columnList!=null || columnList.Count>0)
+			if (columnList!=null && columnList.Count>0)
 			{
 				string valueCondition=" 0 = 0 ";
 				int listCount=columnList.Count;
@@ -126,7 +126,7 @@ namespace RenveRix.DB.Entity
 			StringBuilder cmdText=new StringBuilder();
 			ArrayList columnList=GetColumnNameAndValue(entityObject);
 
-			if (columnList!=null || columnList.Count>0)
+			if (columnList!=null && columnList.Count>0)
 			{
 				string valueCondition=" 0 = 0 ";
 				int listCount=columnList.Count;
@@ -147,7 +147,7 @@ namespace RenveRix.DB.Entity
 
 				m_CmdText=cmdText.ToString();
 
-				if(m_UpdateDB && m_DbOperator!=null)
+				if(m_UpdateDB && m_DbOperator!=null && valueCondition!=" 0 = 0 ")
 				{
 					DataSet queryResult=m_DbOperator.Query(m_CmdText);
 					if(queryResult.Tables[0].Rows.Count>0)
@@ -159,7 +159,7 @@ namespace RenveRix.DB.Entity
 							DataFieldAttribute dataField=(DataFieldAttribute)this.GetCustomAttribute(propertyInfos[i],typeof(DataFieldAttribute));
 							if(dataField!=null)
 							{
-								if(queryResult.Tables[0].Rows[0][dataField.ColumnName]!=null)
+								if(queryResult.Tables[0].Rows[0][dataField.ColumnName]!=DBNull.Value)
 								{
 									string valueString=queryResult.Tables[0].Rows[0][dataField.ColumnName].ToString();
 									if(propertyInfos[i].PropertyType==typeof(string))
@@ -174,7 +174,7 @@ namespace RenveRix.DB.Entity
 									{
 										try
 										{
-											propertyInfos[i].SetValue(entityObject,double.Parse(valueString),null);
+											propertyInfos[i].SetValue(entityObject,GetObject(propertyInfos[i],valueString),null);
 										}
 										catch
 										{}
@@ -298,7 +298,7 @@ namespace RenveRix.DB.Entity
 
 				m_CmdText=cmdText.ToString();
 
-				if(m_UpdateDB && m_DbOperator!=null)
+				if(m_UpdateDB && m_DbOperator!=null && keyColumnName!=" 0 = 0 ")
 				{
 					updateResult=m_DbOperator.Exec(m_CmdText);
 				}
@@ -341,7 +341,7 @@ namespace RenveRix.DB.Entity
 
 				m_CmdText=cmdText.ToString();
 
-				if(m_UpdateDB && m_DbOperator!=null)
+				if(m_UpdateDB && m_DbOperator!=null && deleteCondition!=" 0=0 ")
 				{
 					deleteResult=m_DbOperator.Exec(m_CmdText);
 				}
@@ -480,7 +480,7 @@ namespace RenveRix.DB.Entity
 				}
 			}
 
-			return objectValue;
+			return System.Convert.ChangeType(objectValue,propertyInfo.PropertyType);
 		}
 
 		/// <summary>
@@ -493,7 +493,11 @@ namespace RenveRix.DB.Entity
 			string valueString;
 			if(nowObject.GetType().ToString()=="System.Int32" || nowObject.GetType().ToString()=="System.Double")
 			{
-				valueString=nowObject.ToString();
+				valueString=System.Convert.ToString(nowObject,System.Globalization.CultureInfo.InvariantCulture);
+			}
+			else if(nowObject.GetType().ToString()=="System.DateTime")
+			{
+				valueString="'"+((DateTime)nowObject).ToString("yyyy-MM-dd HH:mm:ss")+"'";
 			}
 			else
 			{
