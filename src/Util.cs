@@ -21,7 +21,7 @@ namespace RenveRix.DB
         {
             if (sqlParamterValue == null)
             {
-                return "";
+                return "NULL";
             }
             return "'" + FormatSql(sqlParamterValue) + "'";
         }
@@ -31,7 +31,7 @@ namespace RenveRix.DB
         }
         public static string FormatSqlParamter(double sqlParamterValue)
         {
-            return sqlParamterValue.ToString();
+            return sqlParamterValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
         public static string FormatSqlParamter(DateTime sqlParamterValue, bool IfRequireTime)
         {
@@ -45,9 +45,14 @@ namespace RenveRix.DB
         {
             return GetPrimaryKey(0);
         }
+        private static long lastPrimaryKey;
         public static string GetPrimaryKey(int index)
         {
-            return (DateTime.Now.Ticks + index).ToString();
+            lock (typeof(Util))
+            {
+                lastPrimaryKey = Math.Max(DateTime.Now.Ticks + index, lastPrimaryKey + 1);
+                return lastPrimaryKey.ToString();
+            }
         }
     }
 }

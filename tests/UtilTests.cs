@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace RenveRix.DB.Tests
@@ -11,9 +12,10 @@ namespace RenveRix.DB.Tests
         }
 
         [Fact]
-        public void GetPrimaryKeyDiffersByIndex()
+        public void GetPrimaryKeyDiffersByIndexAndFromCallToCall()
         {
             Assert.NotEqual(Util.GetPrimaryKey(1), Util.GetPrimaryKey(2));
+            Assert.Equal(1000, Enumerable.Range(0, 1000).Select(i => Util.GetPrimaryKey(i % 2)).Distinct().Count());
         }
     }
 }
