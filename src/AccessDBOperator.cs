@@ -107,7 +107,7 @@ namespace RenveRix.DB
 		/// <param name="tableName">批量导入时的表名</param>
 		public void BatchExec(DataTable	dt,string tableName)
 		{
-			OleDbConnection oleDBConnection=new OleDbConnection("Provider = Microsoft.Jet.OLEDB.4.0;Data Source ="+m_DBPath+"\\"+m_DBName);
+			OleDbConnection oleDBConnection=this.CreateConnection();
 			OleDbDataAdapter da=new OleDbDataAdapter(); 
 			da.InsertCommand=new OleDbCommand();
 
@@ -139,6 +139,10 @@ namespace RenveRix.DB
 				{
 					da.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@"+dt.Columns[i].ColumnName, System.Data.OleDb.OleDbType.VarChar,25000, dt.Columns[i].ColumnName));
 				}
+				else if(dt.Columns[i].DataType.ToString()=="System.DateTime")
+				{
+					da.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@"+dt.Columns[i].ColumnName, System.Data.OleDb.OleDbType.Date,50, dt.Columns[i].ColumnName));
+				}
 				else if(dt.Columns[i].DataType.ToString()=="System.Integer")
 				{
 					da.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@"+dt.Columns[i].ColumnName, System.Data.OleDb.OleDbType.VarChar,50, dt.Columns[i].ColumnName));	
@@ -163,9 +167,10 @@ namespace RenveRix.DB
 		/// <param name="cmdText">批量导入时的表名</param>
 		public void BatchUpdateExec(DataTable	dt,string cmdText)
 		{
-			OleDbConnection oleDBConnection=new OleDbConnection("Provider = Microsoft.Jet.OLEDB.4.0;Data Source ="+m_DBPath+"\\"+m_DBName);
+			OleDbConnection oleDBConnection=this.CreateConnection();
 			OleDbDataAdapter da=new OleDbDataAdapter(); 
 			da.UpdateCommand=new OleDbCommand();
+			string markText=cmdText.ToLower();
 
 			for (int i=0;i<dt.Columns.Count;i++)
 			{
@@ -174,6 +179,10 @@ namespace RenveRix.DB
 					if(dt.Columns[i].DataType.ToString()=="System.String")
 					{
 						da.UpdateCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@"+dt.Columns[i].ColumnName, System.Data.OleDb.OleDbType.VarChar,25000, dt.Columns[i].ColumnName));
+					}
+					else if(dt.Columns[i].DataType.ToString()=="System.DateTime")
+					{
+						da.UpdateCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@"+dt.Columns[i].ColumnName, System.Data.OleDb.OleDbType.Date,50, dt.Columns[i].ColumnName));
 					}
 					else if(dt.Columns[i].DataType.ToString()=="System.Integer")
 					{
@@ -184,6 +193,14 @@ namespace RenveRix.DB
 					cmdText=cmdText.Replace("["+dt.Columns[i].ColumnName+"]","@"+dt.Columns[i].ColumnName,StringComparison.OrdinalIgnoreCase);
 				}
 			}
+
+			//OLE DB按位置绑定参数，参数须按各列标记在语句中出现的先后排列。
+			OleDbParameter[] parameters=new OleDbParameter[da.UpdateCommand.Parameters.Count];
+			da.UpdateCommand.Parameters.CopyTo(parameters,0);
+			Array.Sort(parameters,(a,b)=>markText.IndexOf("["+a.SourceColumn.ToLower()+"]").CompareTo(markText.IndexOf("["+b.SourceColumn.ToLower()+"]")));
+			da.UpdateCommand.Parameters.Clear();
+			foreach(OleDbParameter parameter in parameters)
+				da.UpdateCommand.Parameters.Add(parameter);
 
 			da.UpdateCommand.CommandText=cmdText;
 			da.UpdateCommand.Connection=oleDBConnection;

@@ -138,7 +138,8 @@ namespace RenveRix.DB
 			}
 			catch(Exception e)
 			{
-				Rollback();
+				if(sqlTransaction!=null)
+					Rollback();
 				throw new SystemException(e.Message+"\n"+cmdText);
 			}
 
@@ -232,6 +233,10 @@ namespace RenveRix.DB
 					{
 						sqlCommand.Parameters.Add(new SqlParameter("@"+column.ColumnName,SqlDbType.VarChar,25000,column.ColumnName));
 					}
+					else if(column.DataType==typeof(DateTime))
+					{
+						sqlCommand.Parameters.Add(new SqlParameter("@"+column.ColumnName,SqlDbType.DateTime,50,column.ColumnName));
+					}
 					else
 					{
 						sqlCommand.Parameters.Add(new SqlParameter("@"+column.ColumnName,SqlDbType.Decimal,50,column.ColumnName));
@@ -289,6 +294,7 @@ namespace RenveRix.DB
 
 			sqlTransaction.Commit();
 			sqlConnection.Close();
+			sqlTransaction=null;
 		}
 
 		/// <summary>
@@ -301,6 +307,7 @@ namespace RenveRix.DB
 
 			sqlTransaction.Rollback();
 			sqlConnection.Close();
+			sqlTransaction=null;
 		}
 		#endregion
 
@@ -397,7 +404,7 @@ namespace RenveRix.DB
 				}
 				//添加常规参数。
 				returnValue=new System.Data.SqlClient.SqlParameter("@on_Ret",System.Data.SqlDbType.BigInt);
-				returnValue.DbType=System.Data.DbType.Int16;
+				returnValue.DbType=System.Data.DbType.Int64;
 				returnValue.Direction=System.Data.ParameterDirection.Output;
 				sqlCommand.Parameters.Add(returnValue);
 

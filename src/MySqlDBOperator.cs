@@ -337,6 +337,10 @@ namespace RenveRix.DB
                     {
                         this.m_MySqlCommand.Parameters.Add(new MySqlParameter("@" + column.ColumnName, MySqlDbType.VarChar, 25000, column.ColumnName));
                     }
+                    else if (column.DataType == typeof(DateTime))
+                    {
+                        this.m_MySqlCommand.Parameters.Add(new MySqlParameter("@" + column.ColumnName, MySqlDbType.DateTime, 50, column.ColumnName));
+                    }
                     else
                     {
                         this.m_MySqlCommand.Parameters.Add(new MySqlParameter("@" + column.ColumnName, MySqlDbType.Decimal, 50, column.ColumnName));

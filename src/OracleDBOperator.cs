@@ -108,6 +108,7 @@ namespace RenveRix.DB
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -294,6 +295,10 @@ namespace RenveRix.DB
                     if (column.DataType == typeof(string))
                     {
                         this.m_OracleCommand.Parameters.Add(new OracleParameter(column.ColumnName, OracleDbType.Varchar2, 25000, column.ColumnName));
+                    }
+                    else if (column.DataType == typeof(DateTime))
+                    {
+                        this.m_OracleCommand.Parameters.Add(new OracleParameter(column.ColumnName, OracleDbType.Date, 50, column.ColumnName));
                     }
                     else
                     {

@@ -6,7 +6,7 @@ using Microsoft.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-    public enum OleDbType { VarChar, Decimal }
+    public enum OleDbType { VarChar, Decimal, Date }
 
     public class OleDbConnection : SqliteConnection
     {
@@ -29,7 +29,7 @@ namespace System.Data.OleDb
     public class OleDbParameter : SqliteParameter
     {
         public OleDbParameter(string name, OleDbType type, int size, string sourceColumn)
-            : base(name, type == OleDbType.VarChar ? SqliteType.Text : SqliteType.Real, size, sourceColumn)
+            : base(name, type == OleDbType.Decimal ? SqliteType.Real : SqliteType.Text, size, sourceColumn)
         {
         }
     }

@@ -10,7 +10,7 @@ using MySql.Data.MySqlClient;
 
 namespace Oracle.DataAccess.Client
 {
-    public enum OracleDbType { Decimal, Varchar2 }
+    public enum OracleDbType { Decimal, Varchar2, Date }
 
     public class OracleConnection
     {
@@ -114,7 +114,8 @@ namespace Oracle.DataAccess.Client
         public int Size { set => Inner.Size = value; }
         public object Value => Inner.Value;
 
-        private static MySqlDbType ToMySql(OracleDbType type) => type == OracleDbType.Varchar2 ? MySqlDbType.VarChar : MySqlDbType.Decimal;
+        private static MySqlDbType ToMySql(OracleDbType type) =>
+            type == OracleDbType.Varchar2 ? MySqlDbType.VarChar : type == OracleDbType.Date ? MySqlDbType.DateTime : MySqlDbType.Decimal;
     }
 
     public class OracleDataAdapter

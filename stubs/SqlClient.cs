@@ -81,6 +81,7 @@ namespace System.Data.SqlClient
             SqlDbType.BigInt => MySqlDbType.Int64,
             SqlDbType.VarChar => MySqlDbType.VarChar,
             SqlDbType.Decimal => MySqlDbType.Decimal,
+            SqlDbType.DateTime => MySqlDbType.DateTime,
             _ => throw new ArgumentOutOfRangeException(nameof(dbType))
         };
     }

@@ -23,26 +23,30 @@ namespace RenveRix.DB.Tests
             DataTable read = db.Query("select name from " + table + " order by id").Tables[0];
             Assert.Equal("a", read.Rows[0]["name"]);
             Assert.Equal("b", read.Rows[1]["name"]);
+            Assert.ThrowsAny<System.Exception>(() => db.Exec("insert into " + table + " values (1, 'c')"));
         }
 
         /// <summary>
-        /// BatchExec inserts a DataTable holding a column the table (id, name) lacks, then BatchUpdateExec
+        /// BatchExec inserts a DataTable holding a date column and a column the table (id, name) lacks, then BatchUpdateExec
         /// writes its modified rows through a command with [column] marks; Query reads the rows back.
         /// </summary>
         public static void BatchInsertThenUpdate(IDBOperator db, string table)
         {
+            db.Exec("alter table " + table + " add born datetime");
             DataTable rows = new DataTable();
             rows.Columns.Add("id", typeof(int));
             rows.Columns.Add("Name", typeof(string));
             rows.Columns.Add("extra", typeof(string));
-            rows.Rows.Add(1, "a", "x");
-            rows.Rows.Add(2, "b", "y");
+            rows.Columns.Add("born", typeof(System.DateTime));
+            rows.Rows.Add(1, "a", "x", new System.DateTime(2020, 5, 6));
+            rows.Rows.Add(2, "b", "y", new System.DateTime(2021, 7, 8));
 
             db.BatchExec(rows, table);
             Assert.False(rows.Columns.Contains("extra"));
-            DataTable saved = db.Query("select id, name from " + table + " order by id").Tables[0];
+            DataTable saved = db.Query("select id, name, born from " + table + " order by id").Tables[0];
             Assert.Equal(2, saved.Rows.Count);
             Assert.Equal("b", saved.Rows[1]["name"]);
+            Assert.Equal(new System.DateTime(2021, 7, 8), System.Convert.ToDateTime(saved.Rows[1]["born"]));
 
             rows.Rows[1]["Name"] = "bb";
             db.BatchUpdateExec(rows, "update " + table + " set name = [Name] where id = [id]");
