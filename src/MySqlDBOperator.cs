@@ -13,7 +13,7 @@ namespace RenveRix.DB
         private string m_DBConnString;
         private MySqlConnection m_MySqlConnection;
         private MySqlCommand m_MySqlCommand;
-        private MySqlTransaction M_MySqlTransaction;
+        private MySqlTransaction m_MySqlTransaction;
         #region "需要用户指定的信息"
         private string m_ServerName;
         private string m_DBName;
@@ -102,31 +102,31 @@ namespace RenveRix.DB
             {
                 this.m_MySqlConnection.Open();
             }
-            this.M_MySqlTransaction = this.m_MySqlConnection.BeginTransaction();
-            this.m_MySqlCommand.Transaction = this.M_MySqlTransaction;
+            this.m_MySqlTransaction = this.m_MySqlConnection.BeginTransaction();
+            this.m_MySqlCommand.Transaction = this.m_MySqlTransaction;
         }
         public void Commit()
         {
             this.InitData();
-            if (this.M_MySqlTransaction == null)
+            if (this.m_MySqlTransaction == null)
             {
                 throw new Exception(COMMITERRORTEXT);
             }
-            this.M_MySqlTransaction.Commit();
+            this.m_MySqlTransaction.Commit();
             this.m_MySqlConnection.Close();
-            this.M_MySqlTransaction = null;
+            this.m_MySqlTransaction = null;
             this.m_MySqlCommand.Transaction = null;
         }
         public void Rollback()
         {
             this.InitData();
-            if (this.M_MySqlTransaction == null)
+            if (this.m_MySqlTransaction == null)
             {
                 throw new Exception(ROLLBACKERRORTEXT);
             }
-            this.M_MySqlTransaction.Rollback();
+            this.m_MySqlTransaction.Rollback();
             this.m_MySqlConnection.Close();
-            this.M_MySqlTransaction = null;
+            this.m_MySqlTransaction = null;
             this.m_MySqlCommand.Transaction = null;
         }
         /// <summary>
@@ -168,7 +168,7 @@ namespace RenveRix.DB
             }
             finally
             {
-                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                if (this.m_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
                 {
                     this.m_MySqlConnection.Close();
                 }
@@ -181,7 +181,7 @@ namespace RenveRix.DB
         /// <returns></returns>
         public DataSet Query(string cmdText)
         {
-            MySqlDataAdapter m_MySqlDataAdapter = new MySqlDataAdapter();
+            MySqlDataAdapter mySqlDataAdapter = new MySqlDataAdapter();
             DataSet ds = new DataSet();
             try
             {
@@ -192,8 +192,8 @@ namespace RenveRix.DB
                 }
                 this.m_MySqlCommand.CommandType = CommandType.Text;
                 this.m_MySqlCommand.CommandText = cmdText;
-                m_MySqlDataAdapter.SelectCommand = this.m_MySqlCommand;
-                m_MySqlDataAdapter.Fill(ds);
+                mySqlDataAdapter.SelectCommand = this.m_MySqlCommand;
+                mySqlDataAdapter.Fill(ds);
             }
             catch (Exception ex)
             {
@@ -201,7 +201,7 @@ namespace RenveRix.DB
             }
             finally
             {
-                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                if (this.m_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
                 {
                     this.m_MySqlConnection.Close();
                 }
@@ -276,7 +276,7 @@ namespace RenveRix.DB
         /// <returns></returns>
         private DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue, params MySqlParameter[] outputParameters)
         {
-            MySqlDataAdapter m_MySqlDataAdapter = new MySqlDataAdapter();
+            MySqlDataAdapter mySqlDataAdapter = new MySqlDataAdapter();
             DataSet ds = new DataSet();
             try
             {
@@ -295,8 +295,8 @@ namespace RenveRix.DB
                     }
                 }
                 this.m_MySqlCommand.Parameters.AddRange(outputParameters);
-                m_MySqlDataAdapter.SelectCommand = this.m_MySqlCommand;
-                m_MySqlDataAdapter.Fill(ds);
+                mySqlDataAdapter.SelectCommand = this.m_MySqlCommand;
+                mySqlDataAdapter.Fill(ds);
             }
             catch (Exception ex)
             {
@@ -305,7 +305,7 @@ namespace RenveRix.DB
             finally
             {
                 this.m_MySqlCommand.Parameters.Clear();
-                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                if (this.m_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
                 {
                     this.m_MySqlConnection.Close();
                 }
@@ -321,7 +321,7 @@ namespace RenveRix.DB
         /// <param name="insert">真为插入新增的行，否则为更新修改过的行</param>
         private void UpdateTable(DataTable dt, string cmdText, List<DataColumn> columns, bool insert)
         {
-            MySqlDataAdapter m_MySqlDataAdapter = new MySqlDataAdapter();
+            MySqlDataAdapter mySqlDataAdapter = new MySqlDataAdapter();
             try
             {
                 this.InitData();
@@ -348,14 +348,14 @@ namespace RenveRix.DB
                 }
                 if (insert)
                 {
-                    m_MySqlDataAdapter.InsertCommand = this.m_MySqlCommand;
+                    mySqlDataAdapter.InsertCommand = this.m_MySqlCommand;
                 }
                 else
                 {
-                    m_MySqlDataAdapter.UpdateCommand = this.m_MySqlCommand;
+                    mySqlDataAdapter.UpdateCommand = this.m_MySqlCommand;
                 }
-                m_MySqlDataAdapter.ContinueUpdateOnError = true;
-                m_MySqlDataAdapter.Update(dt);
+                mySqlDataAdapter.ContinueUpdateOnError = true;
+                mySqlDataAdapter.Update(dt);
             }
             catch (Exception ex)
             {
@@ -364,7 +364,7 @@ namespace RenveRix.DB
             finally
             {
                 this.m_MySqlCommand.Parameters.Clear();
-                if (this.M_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
+                if (this.m_MySqlTransaction == null && this.m_MySqlConnection.State == ConnectionState.Open)
                 {
                     this.m_MySqlConnection.Close();
                 }

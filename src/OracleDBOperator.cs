@@ -93,7 +93,7 @@ namespace RenveRix.DB
         /// <returns>受影响的行数</returns>
         public int Exec(string cmdText)
         {
-            int iReturl = 0;
+            int iReturn = 0;
             try
             {
                 this.InitData();
@@ -104,7 +104,7 @@ namespace RenveRix.DB
                 }
                 this.m_OracleCommand.CommandType = CommandType.Text;
                 this.m_OracleCommand.CommandText = cmdText;
-                iReturl = this.m_OracleCommand.ExecuteNonQuery();
+                iReturn = this.m_OracleCommand.ExecuteNonQuery();
             }
             catch (Exception)
             {
@@ -120,7 +120,7 @@ namespace RenveRix.DB
                     }
                 }
             }
-            return iReturl;
+            return iReturn;
         }
         /// <summary>
         /// 执行T-SQL语句，返回数据集
@@ -129,7 +129,7 @@ namespace RenveRix.DB
         /// <returns></returns>
         public DataSet Query(string cmdText)
         {
-            OracleDataAdapter m_OracleDataAdapter = new OracleDataAdapter();
+            OracleDataAdapter oracleDataAdapter = new OracleDataAdapter();
             DataSet ds = new DataSet();
             try
             {
@@ -142,8 +142,8 @@ namespace RenveRix.DB
                 this.m_OracleCommand.CommandType = CommandType.Text;
                 this.m_OracleCommand.CommandText = cmdText;
                 //执行SQL语句
-                m_OracleDataAdapter.SelectCommand = this.m_OracleCommand;
-                m_OracleDataAdapter.Fill(ds);
+                oracleDataAdapter.SelectCommand = this.m_OracleCommand;
+                oracleDataAdapter.Fill(ds);
             }
             catch (Exception ex)
             {
@@ -229,7 +229,7 @@ namespace RenveRix.DB
         /// <returns></returns>
         private DataSet QueryProcedure(string strProcName, NameValueCollection paramNameValue, params OracleParameter[] outputParameters)
         {
-            OracleDataAdapter m_OracleDataAdapter = new OracleDataAdapter();
+            OracleDataAdapter oracleDataAdapter = new OracleDataAdapter();
             DataSet ds = new DataSet();
             try
             {
@@ -253,8 +253,8 @@ namespace RenveRix.DB
                 {
                     this.m_OracleCommand.Parameters.Add(outputParameter);
                 }
-                m_OracleDataAdapter.SelectCommand = this.m_OracleCommand;
-                m_OracleDataAdapter.Fill(ds);
+                oracleDataAdapter.SelectCommand = this.m_OracleCommand;
+                oracleDataAdapter.Fill(ds);
             }
             finally
             {
@@ -278,7 +278,7 @@ namespace RenveRix.DB
         /// <param name="insert">真为插入新增的行，否则为更新修改过的行</param>
         private void UpdateTable(DataTable dt, string cmdText, List<DataColumn> columns, bool insert)
         {
-            OracleDataAdapter m_OracleDataAdapter = new OracleDataAdapter();
+            OracleDataAdapter oracleDataAdapter = new OracleDataAdapter();
             try
             {
                 this.InitData();
@@ -307,13 +307,13 @@ namespace RenveRix.DB
                 }
                 if (insert)
                 {
-                    m_OracleDataAdapter.InsertCommand = this.m_OracleCommand;
+                    oracleDataAdapter.InsertCommand = this.m_OracleCommand;
                 }
                 else
                 {
-                    m_OracleDataAdapter.UpdateCommand = this.m_OracleCommand;
+                    oracleDataAdapter.UpdateCommand = this.m_OracleCommand;
                 }
-                m_OracleDataAdapter.Update(dt);
+                oracleDataAdapter.Update(dt);
             }
             finally
             {
