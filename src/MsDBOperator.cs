@@ -397,9 +397,9 @@ namespace RenveRix.DB
 						string parameterName=paramNameValue.GetKey(i).ToString();
 						string parameterValue=paramNameValue.GetValues(i).GetValue(0).ToString();
 
-						SqlParameter id=new System.Data.SqlClient.SqlParameter(parameterName,parameterValue);
-						id.Direction=ParameterDirection.Input;
-						sqlCommand.Parameters.Add(id);
+						SqlParameter parameter=new System.Data.SqlClient.SqlParameter(parameterName,parameterValue);
+						parameter.Direction=ParameterDirection.Input;
+						sqlCommand.Parameters.Add(parameter);
 					}
 				}
 				//添加常规参数。
@@ -467,9 +467,9 @@ namespace RenveRix.DB
 						string parameterName=paramNameValue.GetKey(i).ToString();
 						string parameterValue=paramNameValue.GetValues(i).GetValue(0).ToString();
 
-						SqlParameter id=new System.Data.SqlClient.SqlParameter(parameterName,parameterValue);
-						id.Direction=ParameterDirection.Input;
-						sqlCommand.Parameters.Add(id);
+						SqlParameter parameter=new System.Data.SqlClient.SqlParameter(parameterName,parameterValue);
+						parameter.Direction=ParameterDirection.Input;
+						sqlCommand.Parameters.Add(parameter);
 					}
 				}
 
