@@ -314,8 +314,7 @@ namespace RenveRix.DB
 		private OleDbConnection CreateConnection()
 		{
 			this.CreateConnetionString();
-			OleDbConnection OleDBConnection=new OleDbConnection(this.m_DBConnString);
-			return OleDBConnection;
+			return new OleDbConnection(this.m_DBConnString);
 		}
 
 
