@@ -264,41 +264,41 @@ namespace RenveRix.DB.Entity
 			#region 更新数据
 			int updateResult=-1;
 			StringBuilder cmdText=new StringBuilder();
-			string tableName,nowColumnName,keyColumnName;
+			string tableName,setList,keyCondition;
 			
 			tableName=GetTableName(entityObject);
 			ArrayList columnList=GetColumnNameAndValue(entityObject);
 
 			if (columnList!=null && columnList.Count>0)
 			{
-				keyColumnName=" 0 = 0 ";
-				nowColumnName="";
+				keyCondition=" 0 = 0 ";
+				setList="";
 				for(int i=0;i<columnList.Count;i++)
 				{
 					ColumnValue nowColumn=(ColumnValue)columnList[i];
 					if(!nowColumn.IsKeyField)
 					{
-						if(nowColumnName!="")
+						if(setList!="")
 						{
-							nowColumnName+=",";
+							setList+=",";
 						}
-						nowColumnName=nowColumnName+nowColumn.ColumnName+"="+PatchQuote(nowColumn.ValueObject);
+						setList=setList+nowColumn.ColumnName+"="+PatchQuote(nowColumn.ValueObject);
 					}
 					else
 					{
-						keyColumnName+=" AND "+nowColumn.ColumnName+" = "+PatchQuote(nowColumn.ValueObject);
+						keyCondition+=" AND "+nowColumn.ColumnName+" = "+PatchQuote(nowColumn.ValueObject);
 					}
 
 				}
 
 				cmdText.Append( "UPDATE " + tableName );
 				cmdText.Append( " SET " );
-				cmdText.Append( nowColumnName );
-				cmdText.Append( " WHERE " + keyColumnName);
+				cmdText.Append( setList );
+				cmdText.Append( " WHERE " + keyCondition);
 
 				m_CmdText=cmdText.ToString();
 
-				if(m_UpdateDB && m_DbOperator!=null && keyColumnName!=" 0 = 0 ")
+				if(m_UpdateDB && m_DbOperator!=null && keyCondition!=" 0 = 0 ")
 				{
 					updateResult=m_DbOperator.Exec(m_CmdText);
 				}
